@@ -3,20 +3,12 @@
  * installer URLs, and a per-call list of vendor downloads whose links depend on the chosen
  * language and architecture. IsTrusted accepts a URL only over HTTPS and only for a host in
  * TrustedHosts or one of its subdomains, and every link built here falls under one of those hosts.
- * Each AppDownload resolves its icon in its constructor, so every call to Apps creates fresh
- * objects and icons.
+ * Every call to Apps creates fresh AppDownload objects.
  */
 using System.Collections.Generic;
 using VELNENEX.WinWizard.Models;
 namespace VELNENEX.WinWizard.Services
-{public sealed class AppDownload
-{public string Name;public string Note;public string Url;public bool Default;public System.Windows.Media.Imaging.BitmapSource Icon;
-/// <summary>
-/// n becomes Name, u becomes Url and d becomes Default; the optional glyph is passed, with the name
-/// and size 24, to IconService.Resolve.
-/// </summary>
-public AppDownload(string n,string note,string u,bool d,string glyph=null){Name=n;Note=note;Url=u;Default=d;
-Icon=IconService.Resolve(n,glyph,24);}}
+{
 
 /// <summary>Vendor download URLs and Office Click-to-Run products.</summary>
 public static class DownloadCatalog
@@ -77,12 +69,16 @@ public static class DownloadCatalog
         "zoom.us", "anydesk.com", "teamviewer.com", "adobe.com",          // remote-support + Reader
         "7-zip.org", "win-rar.com", "videolan.org", "notepad-plus-plus.org" // utilities
     };
-    public static bool IsTrusted(string url) {
+    public static bool IsTrusted(string url) => IsTrusted(url, TrustedHosts);
+    /// <summary>
+    /// The same HTTPS and host-or-subdomain test against another host list.
+    /// </summary>
+    internal static bool IsTrusted(string url, string[] hosts) {
         // Relative or unparseable strings are rejected before any host check.
         if (!System.Uri.TryCreate(url, System.UriKind.Absolute, out var u)) return false;
         // A plain HTTP link fails even when its host is listed.
         if (u.Scheme != System.Uri.UriSchemeHttps) return false;
-        foreach (var h in TrustedHosts)
+        foreach (var h in hosts)
             if (u.Host.Equals(h, System.StringComparison.OrdinalIgnoreCase) || u.Host.EndsWith("." + h, System.StringComparison.OrdinalIgnoreCase))
                 return true;
         // No listed host matched.
@@ -94,7 +90,7 @@ public static class DownloadCatalog
     /// </summary>
     public static IReadOnlyList<AppDownload> Apps(bool hebrew, bool x64)
     {
-        // Default is true for the first eight entries and false for the last six. With hebrew true
+        // Direct is true for the first eight entries and false for the last six. With hebrew true
         // and x64 false, the second link's query ends in os=win&lang=he.
         return new[]
         {

@@ -8,8 +8,6 @@ using System.Collections.Generic;
 
 namespace VELNENEX.WinWizard.Services
 {
-    public enum StabilityEventKind { BlueScreen, UnexpectedShutdown, AppCrash }
-
     public sealed class StabilityEvent
     {
         public DateTime Time { get; set; }

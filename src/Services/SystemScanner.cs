@@ -562,7 +562,7 @@ namespace VELNENEX.WinWizard.Services
         }
 
         /// <summary>WMI query helper; errors propagate to the caller.</summary>
-        private static ManagementBaseObject[] Wmi(string scope, string query)
+        internal static ManagementBaseObject[] Wmi(string scope, string query)
         {
             using (var searcher = new ManagementObjectSearcher(scope, query))
             {
@@ -573,7 +573,7 @@ namespace VELNENEX.WinWizard.Services
             }
         }
 
-        private static string Str(object o)
+        internal static string Str(object o)
         {
             // Whitespace-only or empty text becomes null, so callers can chain with ?? for
             // fallbacks.

@@ -50,7 +50,7 @@ namespace VELNENEX.WinWizard.Services
             return ("Windows (legacy)", null);
         }
 
-        public static bool IsKnownStable(int build, ReleaseData release)
+        public static bool IsKnownStable(int build, ReleaseData release = null)
         {
             if (StableWindows10.Contains(build) || StableWindows11.Contains(build)) return true;
             // A null release means only the local arrays are consulted.
