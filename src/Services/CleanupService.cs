@@ -219,7 +219,7 @@ namespace VELNENEX.WinWizard.Services
             }
         }
 
-        private static IEnumerable<string> SafeEnumerate(string root)
+        internal static IEnumerable<string> SafeEnumerate(string root)
         {
             // Walks depth-first with an explicit stack instead of recursion.
             var stack = new Stack<string>(new[] { root });

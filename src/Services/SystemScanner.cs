@@ -76,7 +76,7 @@ namespace VELNENEX.WinWizard.Services
         private static extern ushort GetSystemDefaultUILanguage();
 
         [DllImport("kernel32.dll")]
-        private static extern ushort GetUserDefaultUILanguage();
+        internal static extern ushort GetUserDefaultUILanguage();
 
         private const string CurrentVersionKey = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
 

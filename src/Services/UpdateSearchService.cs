@@ -93,7 +93,7 @@ namespace VELNENEX.WinWizard.Services
             }
         }
 
-        private static string Describe(Exception ex)
+        internal static string Describe(Exception ex)
         {
             var code = ex.HResult;
             // Listed HResult values map to fixed messages; any other code falls back to eight

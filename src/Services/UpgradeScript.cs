@@ -144,7 +144,7 @@ function Wait-OrCancel([int]$seconds) {
 ";
 
         /// <summary>Quotes a value as a PowerShell single-quoted string literal.</summary>
-        private static string Q(string s) => "'" + (s ?? "").Replace("'", "''") + "'";
+        internal static string Q(string s) => "'" + (s ?? "").Replace("'", "''") + "'";
 
         /// <summary>
         /// Direct-ISO upgrade (no Microsoft assistant). The clean start runs $stop first; anything
@@ -373,12 +373,22 @@ function Wait-OrCancel([int]$seconds) {
             "Import-Module PSWindowsUpdate",
             "Write-Host '  Turning on: updates for other Microsoft products + get the latest updates as soon as available' -ForegroundColor Cyan",
             "$ux = 'HKLM:\\SOFTWARE\\Microsoft\\WindowsUpdate\\UX\\Settings'; New-Item -Path $ux -Force | Out-Null",
-            "Set-ItemProperty -Path $ux -Name AllowMUUpdateService -Value 1 -Type DWord; Set-ItemProperty -Path $ux -Name IsContinuousInnovationOptedIn -Value 1 -Type DWord",
-            "try { (New-Object -ComObject Microsoft.Update.ServiceManager).AddService2('7971f918-a847-4430-9279-4a52d1efe18d', 7, '') | Out-Null } catch { }",
+            MicrosoftUpdateOn,
+            RegisterMicrosoftUpdate,
             "Write-Host '  [2/3] Searching, downloading and installing updates...' -ForegroundColor Cyan",
             "Get-WindowsUpdate -AcceptAll -Install -AutoReboot",
             "Write-Host '  [3/3] Done. If no restart happened, no update needed one.' -ForegroundColor Green",
             "");
+
+        /// <summary>
+        /// Turns on "Receive updates for other Microsoft products" and "Get the latest updates as
+        /// soon as they're available" in the Windows Update settings key held in $ux; the New PC
+        /// page uses the same lines.
+        /// </summary>
+        internal const string MicrosoftUpdateOn = "Set-ItemProperty -Path $ux -Name AllowMUUpdateService -Value 1 -Type DWord; " + LatestUpdatesOn;
+        internal const string LatestUpdatesOn = "Set-ItemProperty -Path $ux -Name IsContinuousInnovationOptedIn -Value 1 -Type DWord";
+        /// <summary>Registers Microsoft Update with the update agent, so the setting takes effect.</summary>
+        internal const string RegisterMicrosoftUpdate = "try { (New-Object -ComObject Microsoft.Update.ServiceManager).AddService2('7971f918-a847-4430-9279-4a52d1efe18d', 7, '') | Out-Null } catch { }";
 
         /// <summary>
         /// -EncodedCommand expects Base64 of UTF-16LE text, which is what Encoding.Unicode
