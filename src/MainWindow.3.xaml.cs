@@ -266,9 +266,9 @@ namespace VELNENEX.WinWizard
 
         private void PsWindowsUpdate_Click(object sender, RoutedEventArgs e)
         {
-            // promptYes is passed only for this script; the footer tells the user to type YES in
-            // that window.
-            FooterText.Text = UpgradeScript.OpenAdminWindow(UpgradeScript.WindowsUpdateScript(), promptYes: true)
+            // Only this script loads a module (PSWindowsUpdate), so only it runs with
+            // -ExecutionPolicy Bypass. It asks for YES itself, and the footer says so.
+            FooterText.Text = UpgradeScript.OpenAdminWindow(UpgradeScript.WindowsUpdateScript(), bypassPolicy: true)
                 ? "Windows Update window opened – type YES there to start (restarts automatically)"
                 : "Windows Update cancelled (UAC)";
         }
@@ -523,7 +523,7 @@ namespace VELNENEX.WinWizard
         /// <summary>
         /// Returns true only for Yes. defaultNo makes No the button that Enter selects.
         /// </summary>
-        private bool Ask(string text, MessageBoxImage icon, bool defaultNo = false) =>
+        private bool Ask(string text, MessageBoxImage icon = MessageBoxImage.Question, bool defaultNo = false) =>
             MessageBox.Show(this, L.T(text), AppTitle, MessageBoxButton.YesNo, icon,
                 defaultNo ? MessageBoxResult.No : MessageBoxResult.Yes, BoxOptions) == MessageBoxResult.Yes;
 

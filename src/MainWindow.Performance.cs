@@ -122,6 +122,29 @@ namespace VELNENEX.WinWizard
         /// </summary>
         private async void RefreshStartup_Click(object sender, RoutedEventArgs e) => await (_startupTask = LoadStartupAsync());
 
+        private async Task LoadStartupAsync()
+        {
+            StartupSummary.Text = "Reading startup entries…";
+            try
+            {
+                _startup = await Task.Run(StartupService.List);
+                StartupList.ItemsSource = _startup;
+                UpdateStartupSummary();
+            }
+            catch (Exception ex) { StartupSummary.Text = ex.Message; }
+        }
+
+        /// <summary>
+        /// Brings the startup and cleaning tiles on the home page up to date after a scan, by
+        /// reading the startup list and measuring the cleaner again. A read still running is left
+        /// to finish; nothing waits for them.
+        /// </summary>
+        private void RefreshOptimizeSummariesAsync()
+        {
+            if (_startupTask == null || _startupTask.IsCompleted) _startupTask = LoadStartupAsync();
+            if (_tempTask == null || _tempTask.IsCompleted) _tempTask = MeasureTempAsync();
+        }
+
         // =====================================================================
         //  Clean up & speed
         // =====================================================================

@@ -340,6 +340,25 @@ namespace VELNENEX.WinWizard
             EnsurePageLoadedAsync(page);
         }
 
+        /// <summary>
+        /// Loads what a page shows when it is shown. The New PC page re-reads its settings every
+        /// time, the startup list and the cleaner are read once (their Refresh and Clean buttons
+        /// read them again), memory is live and the uptime is redrawn. The returned task ends when
+        /// the page's data is on screen.
+        /// </summary>
+        private Task EnsurePageLoadedAsync(string page)
+        {
+            switch (page)
+            {
+                case "newpc": return LoadNewPcAsync();
+                case "startup": return _startupTask ??= LoadStartupAsync();
+                case "clean": return _tempTask ??= MeasureTempAsync();
+                case "score": return RenderMemoryAsync();
+                case "restart": RenderUptime(); break;
+            }
+            return Task.CompletedTask;
+        }
+
         private static Visibility Vis(bool v) => v ? Visibility.Visible : Visibility.Collapsed;
 
         private void Back_Click(object sender, RoutedEventArgs e) => ShowPage("home");
@@ -386,6 +405,55 @@ namespace VELNENEX.WinWizard
                      "Apps install silently from the official sources (winget). This can take a few minutes."))
                 return;
             await RunKitAsync(SetupKit.Office);
+        }
+
+        /// <summary>
+        /// Installs the kit's apps in a tracked elevated script, like the software updates, then
+        /// adds the per-user parts without elevation: the gaming look, or the office shortcuts.
+        /// A declined approval stops before the per-user parts.
+        /// </summary>
+        private async Task RunKitAsync(SetupKit kit)
+        {
+            KitGamingButton.IsEnabled = KitOfficeButton.IsEnabled = false;
+            try
+            {
+                string runId = Guid.NewGuid().ToString("N");
+                int code = await RunTrackedScriptAsync(KitService.BuildScript(kit, runId), runId, KitBar, KitText, "Installing");
+                var progress = KitService.ReadProgress(runId);
+                ShowTrackedResult(progress, code, KitText, "Kit done");
+                if (!progress.Started || progress.NoWinget) return;
+
+                string installed = KitText.Text;
+                string personal;
+                if (kit == SetupKit.Gaming)
+                {
+                    KitText.Tag = null;
+                    KitText.Text = "Setting the wallpaper…";
+                    personal = L.T(await Task.Run(KitService.SetGamingLook) ? "Wallpaper and dark mode set" : "Could not set the wallpaper");
+                }
+                else
+                {
+                    var (created, officeFound) = await Task.Run(KitService.CreateOfficeShortcuts);
+                    personal = string.Join(" · ", new[]
+                    {
+                        created.Count > 0 ? L.T("Shortcuts: ") + string.Join(", ", created) : null,
+                        officeFound ? null : L.T("Office is not installed – install it from the Office page"),
+                    }.Where(t => t != null));
+                }
+                KitText.Tag = "raw";
+                KitText.Text = installed + (personal.Length > 0 ? " · " + personal : "");
+                FooterText.Text = "Install kit finished";
+            }
+            catch (Exception ex)
+            {
+                KitText.Tag = null;
+                KitText.Foreground = Palette.Warn;
+                KitText.Text = "The kit could not finish: " + ex.Message;
+            }
+            finally
+            {
+                KitGamingButton.IsEnabled = KitOfficeButton.IsEnabled = true;
+            }
         }
     }
 }
