@@ -1,9 +1,12 @@
 /*
- * The uptime shown on the Restart page, in the top bar and on the Restart tile, and the restart
- * remembered from an earlier schedule. A one-minute timer keeps the texts current, since the
- * uptime is shown without seconds.
+ * The Restart page: the uptime shown there, in the top bar and on the Restart tile, the restart
+ * remembered from an earlier schedule, and the buttons that restart now, schedule a restart at a
+ * typed time or cancel it. A one-minute timer keeps the texts current, since the uptime is shown
+ * without seconds.
  */
 using System;
+using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Threading;
 using VELNENEX.WinWizard.Services;
 using VELNENEX.WinWizard.UI;
@@ -45,6 +48,44 @@ namespace VELNENEX.WinWizard
 
             TileRestartSub.Text = _scheduledRestart is DateTime s ? $"Scheduled {s:HH:mm}" : "Up " + UptimeService.Format(up);
             TileRestartSub.Foreground = needs ? Palette.Warn : Palette.Muted;
+        }
+
+        private async void RestartNow_Click(object sender, RoutedEventArgs e)
+        {
+            if (!Ask("Restart this computer now?\n\nAny unsaved work will be lost.", MessageBoxImage.Warning, defaultNo: true)) return;
+            var (ok, error) = await Task.Run(UptimeService.RestartNow);
+            if (!ok) Info(error, true);
+        }
+
+        /// <summary>
+        /// The typed time is today if still ahead, otherwise tomorrow. A time that does not parse
+        /// turns the hint under the box into the error and schedules nothing.
+        /// </summary>
+        private async void ScheduleAt_Click(object sender, RoutedEventArgs e)
+        {
+            var time = UptimeService.ParseTime(RestartTimeBox.Text);
+            RestartTimeHint.Text = time == null ? "Not a valid time – use 24-hour format, e.g. 20:30" : "Type the time: 20:30, 2030 or 8";
+            RestartTimeHint.Foreground = time == null ? Palette.Bad : Palette.Muted;
+            if (time == null) return;
+
+            var now = DateTime.Now;
+            var at = UptimeService.NextOccurrence(now, time.Value.Hour, time.Value.Minute);
+            ScheduleButton.IsEnabled = false;
+            var (ok, error) = await Task.Run(() => UptimeService.ScheduleRestart(at, now));
+            ScheduleButton.IsEnabled = true;
+            if (!ok) { Info(error, true); return; }
+            _scheduledRestart = at;
+            RenderUptime();
+            FooterText.Text = ScheduledText.Text;
+        }
+
+        private async void CancelRestart_Click(object sender, RoutedEventArgs e)
+        {
+            var (ok, message) = await Task.Run(UptimeService.CancelScheduled);
+            if (!ok) { Info(message, true); return; }
+            _scheduledRestart = null;
+            RenderUptime();
+            FooterText.Text = message;
         }
     }
 }

@@ -1,12 +1,14 @@
 /*
- * The Hardware & memory page: the hardware score with its parts and tips, the PC's age, and the
- * memory in use with the programs using the most of it. The score tile on the home page joins the
- * score to the live memory load. Score colours follow HardwareScore's grade bands.
+ * The Hardware & memory page: the hardware score with its parts and tips, the PC's age, the memory
+ * in use with the programs using the most of it, and the Clean memory button. The score tile on
+ * the home page joins the score to the live memory load. Score colours follow HardwareScore's grade
+ * bands.
  */
 using System;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Media;
 using VELNENEX.WinWizard.Services;
 using VELNENEX.WinWizard.UI;
@@ -55,6 +57,31 @@ namespace VELNENEX.WinWizard
                 (status.Total - status.Free) / Gb, status.Total / Gb, status.Free / Gb);
             MemoryList.ItemsSource = top.Select(t => new InfoRow(t.Name, CleanupService.FormatBytes(t.Bytes))).ToList();
             UpdateScoreTile();
+        }
+
+        /// <summary>
+        /// Frees memory and reports the change in free memory and load. The standby cache needs
+        /// admin; without it the result says so.
+        /// </summary>
+        private async void CleanMemory_Click(object sender, RoutedEventArgs e)
+        {
+            bool admin = _r?.IsAdmin ?? false;
+            CleanMemoryButton.IsEnabled = false;
+            MemoryCleanText.Text = "Cleaning memory…";
+            var progress = new Progress<int>(p => MemoryCleanText.Text = $"Cleaning memory… {p}%");
+            try
+            {
+                var before = MemoryService.Status();
+                var (apps, standby) = await Task.Run(() => MemoryService.Clean(admin, progress));
+                var after = MemoryService.Status();
+                double freed = Math.Max(0, ((double)after.Free - before.Free) / (1024d * 1024 * 1024));
+                MemoryCleanText.Text = string.Format(CultureInfo.InvariantCulture, "Freed {0:0.0} GB · {1}% → {2}% in use · {3} apps optimized",
+                        freed, before.Load, after.Load, apps)
+                    + (standby ? " · standby cache cleared" : admin ? "" : " · run as admin to also clear the standby cache");
+            }
+            catch (Exception ex) { MemoryCleanText.Text = ex.Message; }
+            finally { CleanMemoryButton.IsEnabled = true; }
+            await RenderMemoryAsync();
         }
     }
 }

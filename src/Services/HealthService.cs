@@ -37,7 +37,7 @@ namespace VELNENEX.WinWizard.Services
         public const string PendingRestart = "Pending restart";
 
         // Application ID of the Windows OS licence family - the product that carries LicenseStatus.
-        const string WindowsAppId = "55c92734-d682-4d71-983e-d6ec3f16059f";
+        internal const string WindowsAppId = "55c92734-d682-4d71-983e-d6ec3f16059f";
 
         // --------------------------------------------------------------- scan
 
