@@ -70,7 +70,9 @@ namespace VELNENEX.WinWizard.Services
                     "if (-not $winget) { $winget = Get-ChildItem \"$env:ProgramFiles\\WindowsApps\\Microsoft.DesktopAppInstaller_*_x64__8wekyb3d8bbwe\\winget.exe\" -ErrorAction SilentlyContinue | Sort-Object FullName | Select-Object -Last 1 -ExpandProperty FullName }",
                     "if (-not $winget) { $p.NoWinget = $true; $p.Done = $true; Save-Progress; exit 1 }"),
                 string.Join("\n",
-                    "  & $winget " + verb + " --id $id --exact --silent --accept-package-agreements --accept-source-agreements --disable-interactivity | Out-Null",
+                    // Older winget cuts a long Id with "…"; the part left matches without --exact.
+                    "  $bare = $id.TrimEnd([char]0x2026); $exact = @('--exact'); if ($bare -ne $id) { $exact = @() }",
+                    "  & $winget " + verb + " --id $bare @exact --silent --accept-package-agreements --accept-source-agreements --disable-interactivity | Out-Null",
                     "  $code = $LASTEXITCODE",
                     "  if ($code -eq 0 -or $code -eq -1978335189 -or $code -eq -1978335135) { $p.Installed += $name }",
                     "  elseif ($code -eq -1978334967 -or $code -eq -1978334966) { $p.Installed += $name; $p.RebootNeeded = $true }",

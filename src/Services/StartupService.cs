@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
 namespace VELNENEX.WinWizard.Services
@@ -19,11 +20,14 @@ namespace VELNENEX.WinWizard.Services
         private const string RunKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
         private const string ApprovedRoot = @"Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\";
 
-        /// <summary>Words in the name or command of Windows Security and the common antivirus apps.</summary>
+        /// <summary>
+        /// Words in the name or command of Windows Security and the common antivirus apps. ESET is
+        /// matched apart, as a whole word, because "eset" is also inside "reset" and "preset".
+        /// </summary>
         private static readonly string[] SecurityWords =
         {
             "securityhealth", "windows defender", "windows security", "msascui", "avastui", "avgui", "kaspersky", "avpui",
-            "eset", "egui.exe", "norton", "mcafee", "bitdefender", "bdagent", "sophos", "malwarebytes", "mbam",
+            "egui.exe", "norton", "mcafee", "bitdefender", "bdagent", "sophos", "malwarebytes", "mbam",
             "trend micro", "f-secure", "webroot", "avira", "symantec",
         };
 
@@ -124,7 +128,7 @@ namespace VELNENEX.WinWizard.Services
         public static bool KeepOnDisableAll(StartupItem item)
         {
             var text = (item.Name + " " + item.Command + " " + item.Description).ToLowerInvariant();
-            return SecurityWords.Any(text.Contains);
+            return SecurityWords.Any(text.Contains) || Regex.IsMatch(text, @"\beset\b");
         }
 
         /// <summary>No value means enabled; otherwise an even first byte (02, 06) is on and an odd one (03, 07) off.</summary>

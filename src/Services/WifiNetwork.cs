@@ -13,9 +13,9 @@ namespace VELNENEX.WinWizard.Services
         public string Security { get; set; }
 
         /// <summary>
-        /// True when no password was captured, whether null or empty.
+        /// True for a network that asks for no password: "open" authentication and no key captured.
         /// </summary>
-        public bool IsOpen { get { return string.IsNullOrEmpty(Password); } }
+        public bool IsOpen { get { return string.IsNullOrEmpty(Password) && string.Equals(Security, "open", System.StringComparison.OrdinalIgnoreCase); } }
 
         public string PasswordText { get; set; }
     }

@@ -76,6 +76,10 @@ public static class Translator
         void Visit(DependencyObject d)
         {
             if (d == null || !seen.Add(d)) return;
+            //Opt-out for text that must never be translated — code samples, blocks the program
+            //reads its input back from, protocol terms. Set `Tag="raw"` on the element; what it
+            //holds, such as the TextBlock WPF makes for a button's string content, is skipped too.
+            if (d as FrameworkElement is { Tag: "raw" }) return;
             Hook(d, refresh);
             // Children are copied into a list first because hooking can rewrite content, and with
             // it the collection being enumerated.
@@ -93,9 +97,6 @@ public static class Translator
 
     private static void Hook(DependencyObject d, bool refresh = false)
     {
-        //Opt-out for text that must never be translated — code samples, blocks the program
-        //reads its input back from, protocol terms. Set `Tag="raw"` on the element.
-        if (d as FrameworkElement is { Tag: "raw" }) return;
         // A fresh object is recorded and gets its handlers. An object seen before is reprocessed
         // only on a refreshing pass, and then without subscribing again.
         var fresh = !Hooked.TryGetValue(d, out _);

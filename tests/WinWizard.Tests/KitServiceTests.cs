@@ -35,7 +35,7 @@ public class KitServiceTests
     {
         var gaming = KitService.BuildScript(SetupKit.Gaming, "run1");
         Assert.Contains("$progress = '" + KitService.ProgressFile("run1") + "'", gaming);
-        Assert.Contains("& $winget install --id $id", gaming);
+        Assert.Contains("& $winget install --id $bare @exact --silent", gaming);
         Assert.Contains("Step 'Valve.Steam' 'Steam'", gaming);
         Assert.Contains("Step 'EpicGames.EpicGamesLauncher' 'Epic Games Launcher'", gaming);
         Assert.Contains("$p.NoWinget = $true", gaming);

@@ -18,15 +18,17 @@ public class RepairServiceTests
         File.WriteAllText(Path.Combine(folder, "Wi-Fi-Cafe.xml"), Profile("Cafe Free", "open", ""));
         File.WriteAllText(Path.Combine(folder, "Wi-Fi-Office.xml"), Profile("Office", "WPA2PSK",
             "<sharedKey><keyType>passPhrase</keyType><protected>true</protected><keyMaterial>01000000D08C9DDF0115D1118C7A00C04FC297EB</keyMaterial></sharedKey>"));
+        File.WriteAllText(Path.Combine(folder, "Wi-Fi-Work.xml"), Profile("Work", "WPA2", ""));   // 802.1X: no shared key
 
         var networks = RepairService.ReadWifi(folder);
 
-        Assert.Equal(new[] { "Cafe Free", "Home-5G", "Office" }, networks.Select(n => n.Name));
+        Assert.Equal(new[] { "Cafe Free", "Home-5G", "Office", "Work" }, networks.Select(n => n.Name));
         Assert.Equal(("s3cret & pass", "WPA2PSK"), (networks[1].Password, networks[1].Security));
         Assert.Equal("s3cret & pass", networks[1].PasswordText);
         Assert.True(networks[0].IsOpen);
         Assert.Equal("(open network)", networks[0].PasswordText);
         Assert.Null(networks[2].Password);                      // a key still encrypted is no password
+        Assert.All(networks.Skip(2), n => Assert.Null(n.PasswordText));   // secured, so not "(open network)"
         Assert.False(Directory.Exists(folder));                // nothing stays on disk
         Assert.Empty(RepairService.ReadWifi(folder));          // netsh wrote nothing (declined or no Wi-Fi)
     }
