@@ -305,7 +305,12 @@ namespace VELNENEX.WinWizard.Services
             var current = v.CurrentRow = rows.FirstOrDefault(r => r.Build == os.Build);
             if (current == null)
             {
-                // A Windows 11 build missing from the table is treated as out of service.
+                // A build newer than every row of offline data cannot be judged from that data.
+                if (!release.IsLive && os.Build > rows.Max(r => r.Build))
+                    return Finish(Set(v, VerdictLevel.Unknown, "UPDATE STATUS UNKNOWN",
+                        string.Format("Unable to verify latest Windows release. Build {0} is newer than the data last verified on {1:yyyy-MM-dd}.",
+                            os.FullBuild, release.VerifiedUtc.ToLocalTime())), os, release);
+                // Any other Windows 11 build missing from the table is treated as out of service.
                 Set(v, VerdictLevel.UpgradeRequired, "UPGRADE REQUIRED",
                     string.Format("Windows 11 build {0} ({1}) is no longer listed by Microsoft as a serviced version.", os.Build, os.DisplayVersion));
                 v.Details.Add("Upgrade in place to " + latest + ".");

@@ -453,14 +453,14 @@ namespace VELNENEX.WinWizard.Services
         /// </summary>
         static ManagementBaseObject[] Wmi(string scope, string query)
         {
-            // ToArray runs inside the using block, so every result is read before the searcher is
-            // disposed.
+            // ToArray runs inside the using blocks, so every result is read before the searcher and
+            // the result collection are disposed.
             using (var s = new ManagementObjectSearcher(scope, query))
             {
                 // The 20-second timeout applies to each query separately, so a slow provider
                 // delays only its own probe.
                 s.Options.Timeout = TimeSpan.FromSeconds(20);
-                return s.Get().Cast<ManagementBaseObject>().ToArray();
+                using (var results = s.Get()) return results.Cast<ManagementBaseObject>().ToArray();
             }
         }
 

@@ -503,10 +503,10 @@ namespace VELNENEX.WinWizard.Services
             using (var searcher = new ManagementObjectSearcher(scope, query))
             {
                 searcher.Options.Timeout = TimeSpan.FromSeconds(30);
-                // Results are copied to an array before the searcher is disposed, so callers never
-                // enumerate a disposed search. A slow WMI provider fails after 30 seconds instead
-                // of stalling the scan.
-                return searcher.Get().Cast<ManagementBaseObject>().ToArray();
+                // Results are copied to an array before the searcher and the result collection are
+                // disposed, so callers never enumerate a disposed search. A slow WMI provider fails
+                // after 30 seconds instead of stalling the scan.
+                using (var results = searcher.Get()) return results.Cast<ManagementBaseObject>().ToArray();
             }
         }
 

@@ -289,13 +289,14 @@ namespace VELNENEX.WinWizard.Services
                 { UseShellExecute = false, CreateNoWindow = true, RedirectStandardOutput = true, RedirectStandardError = true };
                 using (var p = System.Diagnostics.Process.Start(psi))
                 {
-                    // Standard output is drained before waiting so the child cannot block on a
-                    // full pipe.
-                    string output = p.StandardOutput.ReadToEnd();
+                    // Both streams are drained in the background while waiting, so the child cannot
+                    // block on a full pipe and the timeout below still applies.
+                    var output = p.StandardOutput.ReadToEndAsync();
+                    p.StandardError.ReadToEndAsync();
                     // After 60 seconds the process is killed, with any kill error ignored, and
                     // DismLanguage stays null.
                     if (!p.WaitForExit(60000)) { try { p.Kill(); } catch { } lang.DismNote = "DISM timed out."; return; }
-                    lang.DismLanguage = ParseDismLanguage(output);
+                    lang.DismLanguage = ParseDismLanguage(output.Result);
                     // "OK" only when a tag was parsed; otherwise the note carries the exit code.
                     lang.DismNote = lang.DismLanguage != null ? "OK" : $"DISM exit code {p.ExitCode}; language line not found.";
                 }
@@ -508,8 +509,9 @@ namespace VELNENEX.WinWizard.Services
                 try
                 {
                     using (var scope = new ManagementClass(@"root\cimv2\Security\MicrosoftTpm", "Win32_Tpm", null))
+                    using (var instances = scope.GetInstances())
                     {
-                        var tpm = scope.GetInstances().Cast<ManagementObject>().FirstOrDefault();
+                        var tpm = instances.Cast<ManagementObject>().FirstOrDefault();
                         // No Win32_Tpm instance is a definite answer: no TPM, not ready, and the
                         // PnP search is skipped.
                         if (tpm == null) { hw.TpmPresent = false; hw.TpmReady = false; return; }
@@ -568,8 +570,9 @@ namespace VELNENEX.WinWizard.Services
             {
                 // Each query gives up after 20 seconds instead of holding the scan.
                 searcher.Options.Timeout = TimeSpan.FromSeconds(20);
-                // Results are copied into an array before the searcher is disposed.
-                return searcher.Get().Cast<ManagementBaseObject>().ToArray();
+                // Results are copied into an array before the searcher and the result collection
+                // are disposed.
+                using (var results = searcher.Get()) return results.Cast<ManagementBaseObject>().ToArray();
             }
         }
 

@@ -48,6 +48,8 @@ function Show-Bar([int]$pct, [string]$text) {
   $Host.UI.RawUI.WindowTitle = ""$pct% - VELNENEX Cloud & IT Services - Windows 11 upgrade""
 }
 function Get-File([string]$url, [string]$out, [string]$label) {
+  # Windows PowerShell 5.1 may not offer TLS 1.2 by default, which Microsoft's download hosts require.
+  [Net.ServicePointManager]::SecurityProtocol = [Net.ServicePointManager]::SecurityProtocol -bor [Net.SecurityProtocolType]::Tls12
   $req = [Net.HttpWebRequest]::Create($url); $req.UserAgent = 'Mozilla/5.0 (Windows NT 10.0; Win64; x64) VELNENEXWinWizard'
   $res = $req.GetResponse(); $total = $res.ContentLength; $in = $res.GetResponseStream(); $fs = [IO.File]::Create($out)
   $buf = New-Object byte[] 1048576; $done = 0; $last = [DateTime]::MinValue
@@ -228,8 +230,8 @@ function Wait-OrCancel([int]$seconds) {
             // $GetCurrent media never runs for the ISO path.
             sb.AppendLine("Watch-Setup");
             // On success the ISO is left in $dir; only $stop, on cancel or on the next clean
-            // start, deletes it.
-            sb.AppendLine(@"Write-Host ""  The ISO stays in $dir - delete it after the upgrade.""");
+            // start, deletes it, so the line shows only while the ISO is still there.
+            sb.AppendLine(@"if (Test-Path -LiteralPath $iso) { Write-Host ""  The ISO stays in $dir - delete it after the upgrade."" }");
             return sb.ToString();
         }
 

@@ -89,23 +89,27 @@ namespace VELNENEX.WinWizard.Services
             // the past gives 0 or less.
             var seconds = (int)Math.Ceiling((at - now).TotalSeconds);
             if (seconds < 1) return (false, "The selected time has already passed.");
-            // Clears any pending shutdown so the new timer replaces it; its result is ignored
+            // Clears any pending shutdown so the new timer replaces it; a failure is not an error
             // because having nothing pending is normal.
-            RunShutdown("/a");
+            var aborted = RunShutdown("/a");
             var result = RunShutdown($"/r /t {seconds} /c \"Restart scheduled by VELNENEX Cloud & IT Services\"");
-            // Saved only when shutdown.exe accepted the timer.
+            // Saved only when shutdown.exe accepted the timer; when it refused, a saved time is
+            // forgotten if the abort above removed that restart.
             if (result.Ok) SaveSchedule(at);
+            else if (aborted.Ok) ClearSchedule();
             return result;
         }
 
         /// <summary>Aborts a pending scheduled restart and forgets it (1116 = nothing scheduled anymore).</summary>
         public static (bool Ok, string Error) CancelScheduled()
         {
-            ClearSchedule();
             var result = RunShutdown("/a");
             // The 1116 check reads the exit code that RunShutdown puts into its message; on
-            // success Error carries the confirmation text.
-            return result.Ok || result.Error.Contains("1116") ? (true, "Scheduled restart cancelled.") : result;
+            // success Error carries the confirmation text. A failed abort keeps the saved time,
+            // since the restart is still pending.
+            bool cancelled = result.Ok || result.Error.Contains("1116");
+            if (cancelled) ClearSchedule();
+            return cancelled ? (true, "Scheduled restart cancelled.") : result;
         }
 
         /// <summary>The remembered planned restart time, or null when there is none (or it has passed).</summary>

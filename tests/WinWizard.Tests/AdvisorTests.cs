@@ -91,6 +91,9 @@ public class AdvisorTests
         var offline = Advisor.Evaluate(Sample.Windows11(26300, 9725), Sample.Release(live: false), null, Sample.Today);
         Assert.Equal(VerdictLevel.Unknown, offline.Level);
         Assert.Equal(VerdictLevel.Unknown, Advisor.Evaluate(Sample.Windows11(26300, 9725), null, null, Sample.Today).Level);
+        // A build newer than every row of offline data is not known to be out of service.
+        var newer = Advisor.Evaluate(Sample.Windows11(28000, 1000), Sample.Release(live: false), null, Sample.Today);
+        Assert.Equal(VerdictLevel.Unknown, newer.Level);
     }
 
     [Fact]

@@ -38,3 +38,33 @@ public class LanguageCatalogTests
         Assert.Null(none.Detected);
     }
 }
+
+[Collection("Environment")]
+public class DismLanguageTests
+{
+    [Fact]
+    public async Task DismLanguageIsReadWhileDismFillsItsErrorStream()
+    {
+        // On Linux the system directory is empty, so dism.exe is found on PATH: a script of ours
+        // that writes more to stderr than a pipe holds before it prints the language line.
+        var dir = Directory.CreateTempSubdirectory("ww-dism-").FullName;
+        var saved = Environment.GetEnvironmentVariable("PATH");
+        try
+        {
+            var dism = Path.Combine(dir, "dism.exe");
+            File.WriteAllText(dism, "#!/bin/sh\nhead -c 300000 /dev/zero | tr '\\0' x >&2\necho 'Default system UI language : he-IL'\n");
+            File.SetUnixFileMode(dism, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            Environment.SetEnvironmentVariable("PATH", dir + ":" + saved);
+
+            // A hang ends in a TimeoutException after 30 seconds.
+            var lang = await Task.Run(() => SystemScanner.ScanLanguage(isAdmin: true)).WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal("he-IL", lang.DismLanguage);
+            Assert.Equal("OK", lang.DismNote);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", saved);
+            Directory.Delete(dir, true);
+        }
+    }
+}

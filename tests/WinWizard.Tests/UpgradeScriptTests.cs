@@ -39,6 +39,7 @@ public class UpgradeScriptTests
         Assert.Contains("Installed: 22631.7654   ->   Target: 26300.9725", script);
         Assert.Contains("O=Microsoft Corporation", script);
         Assert.Contains("Watch-Setup -FromAssistant", script);
+        Assert.Contains("[Net.SecurityProtocolType]::Tls12", script);
 
         Assert.Contains("DISM /Online /Cleanup-Image /RestoreHealth", UpgradeScript.RepairScript());
         var wu = UpgradeScript.WindowsUpdateScript();
