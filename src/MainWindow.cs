@@ -231,7 +231,7 @@ namespace VELNENEX.WinWizard
                 var minMax = Marshal.PtrToStructure<MinMaxInfo>(lParam);
                 // Uses the monitor nearest to the window, so a window spanning two screens
                 // maximizes on one of them.
-                var monitor = MonitorFromWindow(hwnd, 2);   // MONITOR_DEFAULTTONEAREST
+                var monitor = MonitorFromWindow(hwnd, MonitorDefaultToNearest);
                 if (monitor != IntPtr.Zero)
                 {
                     var info = new MonitorInfo { Size = Marshal.SizeOf(typeof(MonitorInfo)) };

@@ -336,7 +336,7 @@ namespace VELNENEX.WinWizard
 
             SetNavActive(page);
             // The casts give both branches of the conditional a common type.
-            AnimatePage(page == "home" ? (FrameworkElement)HomePage : (FrameworkElement)SubPage);
+            AnimatePage(page == "home" ? HomePage : SubPage);
             EnsurePageLoadedAsync(page);
         }
 

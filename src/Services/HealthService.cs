@@ -116,7 +116,7 @@ namespace VELNENEX.WinWizard.Services
                 // into a null result rather than an exception.
                 using (var k = Registry.LocalMachine.OpenSubKey(
                            @"SYSTEM\CurrentControlSet\Services\SharedAccess\Parameters\FirewallPolicy\" + profile))
-                    return k?.GetValue("EnableFirewall") is int v ? (bool?)(v != 0) : null;
+                    return k?.GetValue("EnableFirewall") is int v ? v != 0 : null;
             }
             // DomainProfile, StandardProfile and PublicProfile are shown to the user as Domain,
             // Private and Public.

@@ -51,7 +51,7 @@ namespace VELNENEX.WinWizard.Services
             var candidates = new[] { biosDate, originalInstall }
                 .Where(d => d.HasValue && d.Value >= Plausible && d.Value <= now)
                 .Select(d => d.Value).ToList();
-            return candidates.Count == 0 ? (DateTime?)null : candidates.Min();
+            return candidates.Count == 0 ? null : candidates.Min();
         }
 
         /// <summary>"2 yr 3 mo", "7 mo", "<1 mo" - stable, no live counter.</summary>

@@ -175,7 +175,7 @@ namespace VELNENEX.WinWizard.Services
             // Only the invariant yyyy-MM-dd form is accepted, and null is treated like an empty
             // string.
             return DateTime.TryParseExact((s ?? "").Trim(), "yyyy-MM-dd",
-                CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime d) ? (DateTime?)d : null;
+                CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime d) ? d : null;
         }
 
         private static string ToLine(ReleaseRow r)

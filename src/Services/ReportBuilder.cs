@@ -41,7 +41,7 @@ namespace VELNENEX.WinWizard.Services
     public static class ReportBuilder
     {
         public static readonly string Version =
-            typeof(ReportBuilder).Assembly.GetName().Version!.ToString(3);
+            typeof(ReportBuilder).Assembly.GetName().Version.ToString(3);
 
         // Brand lives in one place. The same credit line goes into the txt report
         // and the html report.
@@ -197,7 +197,7 @@ namespace VELNENEX.WinWizard.Services
         }
 
         // Logo is embedded as a data URI so the report works as a single self-contained file.
-        private static readonly Lazy<string?> LogoDataUri = new(() =>
+        private static readonly Lazy<string> LogoDataUri = new(() =>
         {
             // Lazy runs this only once, on the first report that needs the logo, and every later
             // report reuses the cached string, even when that string is null.
@@ -357,7 +357,7 @@ namespace VELNENEX.WinWizard.Services
               string.Join(", ", r.Score.Parts.Select(p => $"{p.Name} {p.Points}/{p.Max}"));
 
         /// <summary>One honest line about where the release data came from.</summary>
-        public static string ReleaseSourceText(ReleaseData? rel) =>
+        public static string ReleaseSourceText(ReleaseData rel) =>
             rel == null ? "Unavailable"
             : rel.IsLive ? $"{rel.Source}, verified {rel.VerifiedUtc.ToLocalTime():yyyy-MM-dd HH:mm}"
             : $"Unable to verify latest Windows release - {rel.Source}, last verified {rel.VerifiedUtc.ToLocalTime():yyyy-MM-dd}";
@@ -427,7 +427,7 @@ namespace VELNENEX.WinWizard.Services
         /// A null value becomes an empty string before encoding, so missing values render as empty
         /// cells. HtmlEncode escapes characters such as &lt;, &gt; and &amp;.
         /// </summary>
-        internal static string H(string? s) => WebUtility.HtmlEncode(s ?? "");
+        internal static string H(string s) => WebUtility.HtmlEncode(s ?? "");
 
         /// <summary>
         /// Writes one HTML section of key/value rows, with both the key and the value encoded.

@@ -167,7 +167,7 @@ namespace VELNENEX.WinWizard.Services
             var m = Regex.Match(bugcheck, "0x([0-9a-fA-F]{1,8})");
             // "0000009F" parsed as hex gives 159; with no "0x" literal anywhere in the text the
             // result is null.
-            return m.Success ? int.Parse(m.Groups[1].Value, NumberStyles.HexNumber) : (int?)null;
+            return m.Success ? int.Parse(m.Groups[1].Value, NumberStyles.HexNumber) : null;
         }
 
         /// <summary>“DRIVER_POWER_STATE_FAILURE (0x9f)” when we know the code, else just the hex.</summary>

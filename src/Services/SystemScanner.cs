@@ -212,7 +212,7 @@ namespace VELNENEX.WinWizard.Services
                 var v = new OSVERSIONINFOEX { dwOSVersionInfoSize = Marshal.SizeOf(typeof(OSVERSIONINFOEX)) };
                 // A non-zero status gives null, and the catch does the same if ntdll cannot be
                 // bound; ScanOs then falls back to the registry build.
-                return RtlGetVersion(ref v) == 0 ? (int?)v.dwBuildNumber : null;
+                return RtlGetVersion(ref v) == 0 ? v.dwBuildNumber : null;
             }
             catch { return null; }
         }
@@ -387,7 +387,7 @@ namespace VELNENEX.WinWizard.Services
                     object v = key?.GetValue("UEFISecureBootEnabled");
                     // 1 means on, any other stored number means off, and a missing value stays
                     // null for the UEFI check below.
-                    hw.SecureBootEnabled = v != null ? ToInt(v) == 1 : (bool?)null;
+                    hw.SecureBootEnabled = v != null ? ToInt(v) == 1 : null;
                 }
                 // On UEFI firmware a missing value means Secure Boot is off.
                 if (hw.SecureBootEnabled == null && hw.Firmware == "UEFI") hw.SecureBootEnabled = false;
@@ -402,7 +402,7 @@ namespace VELNENEX.WinWizard.Services
                 {
                     object v = key?.GetValue("PortableOperatingSystem");
                     // Kept as the raw number, or null when the value is absent.
-                    hw.PortableOperatingSystem = v != null ? ToInt(v) : (int?)null;
+                    hw.PortableOperatingSystem = v != null ? ToInt(v) : null;
                 }
             });
 
@@ -459,7 +459,7 @@ namespace VELNENEX.WinWizard.Services
                 // DiskType is always "Unknown".
                 hw.DiskModel = Str(part?["Model"]);
                 hw.DiskBus = Str(part?["InterfaceType"]);
-                hw.DiskIsUsb = hw.DiskBus != null ? hw.DiskBus.Equals("USB", StringComparison.OrdinalIgnoreCase) : (bool?)null;
+                hw.DiskIsUsb = hw.DiskBus != null ? hw.DiskBus.Equals("USB", StringComparison.OrdinalIgnoreCase) : null;
                 hw.DiskType = "Unknown";
                 // GPT when any partition listed by Win32_DiskPartition has a Type starting with
                 // "GPT", otherwise MBR.
@@ -540,7 +540,7 @@ namespace VELNENEX.WinWizard.Services
             {
                 // An admin reaches this point only after Win32_Tpm failed, so "no device" is taken
                 // as absent; for a standard user it stays unknown with a hint to elevate.
-                hw.TpmPresent = isAdmin ? (bool?)false : null;
+                hw.TpmPresent = isAdmin ? false : null;
                 hw.TpmNote = isAdmin ? null : "No TPM device visible. Run as administrator for a definitive TPM check.";
                 return;
             }

@@ -4,7 +4,6 @@
  * titles, and stores any exception for the caller. After the join, Search sets either Completed or
  * a readable Error.
  */
-#pragma warning disable CS8632
 using System;
 using System.Threading;
 using VELNENEX.WinWizard.Models;
@@ -16,7 +15,7 @@ namespace VELNENEX.WinWizard.Services
         public static UpdateScan Search(TimeSpan timeout)
         {
             var scan = new UpdateScan();
-            Exception? error = null;
+            Exception error = null;
 
             // The worker catches every exception into error so that a failed search is reported
             // through the scan instead of ending the process.
@@ -53,7 +52,7 @@ namespace VELNENEX.WinWizard.Services
         {
             var sessionType = Type.GetTypeFromProgID("Microsoft.Update.Session")
                 ?? throw new InvalidOperationException("Windows Update Agent is not available.");
-            dynamic session = Activator.CreateInstance(sessionType)!;
+            dynamic session = Activator.CreateInstance(sessionType);
             session.ClientApplicationID = "VELNENEX Cloud & IT Services";
             dynamic searcher = session.CreateUpdateSearcher();
             // Only updates that are not installed, not hidden and of software type are returned.

@@ -101,7 +101,7 @@ public static class Translator
         // only on a refreshing pass, and then without subscribing again.
         var fresh = !Hooked.TryGetValue(d, out _);
         if (!fresh && !refresh) return;
-        if (fresh) Hooked.Add(d, null!);
+        if (fresh) Hooked.Add(d, null);
         switch (d)
         {
             // For example, a TextBlock holding a Run, a LineBreak and another Run has three
@@ -117,7 +117,7 @@ public static class Translator
                     // translates them again without adding a second handler.
                     if (!Hooked.TryGetValue(run, out _))
                     {
-                        Hooked.Add(run, null!);
+                        Hooked.Add(run, null);
                         RunText.AddValueChanged(run, OnChanged);
                     }
                     Translate(run, refresh);
@@ -145,8 +145,8 @@ public static class Translator
     /// These handlers also fire on the write Set itself makes. Because Set writes only when Convert
     /// changes the text, the chain ends once Convert returns its input unchanged.
     /// </summary>
-    private static void OnChanged(object? sender, System.EventArgs e) => Translate((DependencyObject)sender!);
-    private static void OnTipChanged(object? sender, System.EventArgs e) => TranslateTip((FrameworkElement)sender!);
+    private static void OnChanged(object sender, System.EventArgs e) => Translate((DependencyObject)sender);
+    private static void OnTipChanged(object sender, System.EventArgs e) => TranslateTip((FrameworkElement)sender);
 
     private static string Convert(string text) =>
         L.Hebrew ? L.T(L.English(text)) : L.English(text);

@@ -22,7 +22,7 @@ public class IsoLinkServiceTests
             {
                 HttpListenerContext ctx;
                 try { ctx = await listener.GetContextAsync(); } catch { return; }
-                ctx.Response.StatusCode = ctx.Request.Url!.AbsolutePath == "/live.iso" ? 200 : 403;
+                ctx.Response.StatusCode = ctx.Request.Url.AbsolutePath == "/live.iso" ? 200 : 403;
                 ctx.Response.ContentLength64 = ctx.Response.StatusCode == 200 ? 7_000_000_000 : 0;
                 ctx.Response.Close();
             }

@@ -80,7 +80,7 @@ public class StabilityServiceTests
             D("Ancient", "Acme", 1999), D("New", "Acme", 2025),
         }, Sample.Today);
         Assert.Equal(new[] { "GPU", "Wi-Fi" }, outdated.Select(d => d.Device));
-        Assert.Equal(2021, outdated[1].Date!.Value.Year);
+        Assert.Equal(2021, outdated[1].Date.Value.Year);
         Assert.Empty(StabilityService.OutdatedDrivers(null, Sample.Today));
     }
 }
