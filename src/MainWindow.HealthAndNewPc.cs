@@ -3,8 +3,8 @@
  * machine's network identity with copy-to-clipboard. It also drives the New PC page, where each
  * row has a Render method that sets text, colour and button state, and a click handler that runs a
  * PowerShell script and then re-reads the real state. All checks come from the scan result held in
- * _r. A rescan runs the health and stability scans on worker threads and writes them back onto
- * that same object. It redraws only if _r was not replaced while the scan ran, and awaits resume
+ * _result. A rescan runs the health and stability scans on worker threads and writes them back onto
+ * that same object. It redraws only if _result was not replaced while the scan ran, and awaits resume
  * on the UI thread, so the controls are touched there.
  */
 using System;
@@ -26,7 +26,7 @@ namespace VELNENEX.WinWizard
         {
             // A null list means the health scan has not finished yet, so the pending state is
             // shown instead of an empty list.
-            var checks = _r?.HealthChecks;
+            var checks = _result?.HealthChecks;
             if (checks == null) { SetHealthPending(); return; }
             string s = HealthService.Summary(checks);
             // The worst state decides the colour: any Fail makes it red; otherwise any Warning
@@ -61,9 +61,9 @@ namespace VELNENEX.WinWizard
         /// </summary>
         private void UpdateHealthTile()
         {
-            var security = _r?.HealthChecks ?? new List<CheckItem>();
-            var combined = security.Concat(_r?.StabilityChecks ?? Enumerable.Empty<CheckItem>()).ToList();
-            if (_r?.HealthChecks == null) return;
+            var security = _result?.HealthChecks ?? new List<CheckItem>();
+            var combined = security.Concat(_result?.StabilityChecks ?? Enumerable.Empty<CheckItem>()).ToList();
+            if (_result?.HealthChecks == null) return;
 
             // Example: health has one Warning and stability has one Fail, so the combined list
             // gives the red brush.
@@ -88,7 +88,7 @@ namespace VELNENEX.WinWizard
 
         private void RenderStability()
         {
-            var checks = _r?.StabilityChecks;
+            var checks = _result?.StabilityChecks;
             if (checks == null) { SetStabilityPending(); return; }
 
             StabilitySummary.Text = HealthService.Summary(checks);
@@ -97,7 +97,7 @@ namespace VELNENEX.WinWizard
 
             // Drops app-crash events and keeps at most the first 8 others in stored order. The
             // result is null if Stability or its Events is null.
-            var events = _r.Stability?.Events?.Where(e => e.Kind != StabilityEventKind.AppCrash).Take(8).ToList();
+            var events = _result.Stability?.Events?.Where(e => e.Kind != StabilityEventKind.AppCrash).Take(8).ToList();
             StabilityEvents.ItemsSource = events;
             // The panel shows only when at least one event is left after filtering.
             StabilityEventsPanel.Visibility = Vis(events != null && events.Count > 0);
@@ -126,7 +126,7 @@ namespace VELNENEX.WinWizard
             // Only Fail and Warning count as fixable. Info and Unknown get a button only in the
             // cases that list them.
             bool fixable = c.State == CheckState.Fail || c.State == CheckState.Warning;
-            bool isAdmin = _r?.IsAdmin ?? false;
+            bool isAdmin = _result?.IsAdmin ?? false;
             // Matches on the exact check name, so a check whose name changes falls to the default
             // case and loses its button.
             switch (c.Name)
@@ -173,10 +173,10 @@ namespace VELNENEX.WinWizard
 
         private async void HealthRescan_Click(object sender, RoutedEventArgs e)
         {
-            if (_r == null) return;
-            // Captures the result object the scan belongs to. If a full scan swaps _r meanwhile,
+            if (_result == null) return;
+            // Captures the result object the scan belongs to. If a full scan swaps _result meanwhile,
             // the fresh checks land on the old object and are not drawn.
-            var r = _r;
+            var r = _result;
             // Read on the UI thread before the scan, then passed into the worker lambda and into
             // Evaluate.
             bool admin = r.IsAdmin;
@@ -196,7 +196,7 @@ namespace VELNENEX.WinWizard
                 r.Stability = await stability;
                 // Stability checks are judged against today's date at the time the results arrive.
                 r.StabilityChecks = StabilityService.Evaluate(r.Stability, DateTime.Today);
-                if (ReferenceEquals(r, _r))
+                if (ReferenceEquals(r, _result))
                 {
                     RenderHealth();
                     RenderStability();
@@ -246,7 +246,7 @@ namespace VELNENEX.WinWizard
 
         private void RenderIdentity()
         {
-            var n = _r?.Network;
+            var n = _result?.Network;
             // Nothing is drawn until network details exist, so the list keeps whatever it showed
             // before.
             if (n == null) return;
@@ -291,8 +291,8 @@ namespace VELNENEX.WinWizard
 
         private void CopyIdentity_Click(object sender, RoutedEventArgs e)
         {
-            if (_r?.Network == null) return;
-            CopyText(NetworkInfoService.Summary(_r.Network), "Computer details copied");
+            if (_result?.Network == null) return;
+            CopyText(NetworkInfoService.Summary(_result.Network), "Computer details copied");
         }
 
         private void CopyText(string text, string footer)
@@ -340,7 +340,7 @@ namespace VELNENEX.WinWizard
             RenderLatestUpdates(NewPcService.LatestUpdatesEnabled());
             // Vendor detection starts before the clock check is awaited, so the two run at the
             // same time. The vendor row is drawn last.
-            var vendorTask = Task.Run(() => NewPcService.DetectVendor(_r?.Hardware?.Manufacturer, _r?.Hardware?.Model));
+            var vendorTask = Task.Run(() => NewPcService.DetectVendor(_result?.Hardware?.Manufacturer, _result?.Hardware?.Model));
             await RenderTimeAsync();
             RenderVendor(await vendorTask);
         }
@@ -442,7 +442,7 @@ namespace VELNENEX.WinWizard
             _vendor = v;
             // Falls back from the detected brand to the scanned manufacturer, then to a generic
             // label.
-            var maker = v.Brand ?? _r?.Hardware?.Manufacturer ?? "This computer";
+            var maker = v.Brand ?? _result?.Hardware?.Manufacturer ?? "This computer";
             // Trim removes the trailing space when Family is empty or null.
             NpVendorTitle.Text = (maker + " " + v.Family).Trim();
             NpVendorText.Text = v.Brand == null

@@ -97,8 +97,8 @@ namespace VELNENEX.WinWizard
                      "They stay installed and can be re-enabled here at any time. Security apps " +
                      "(Windows Security, antivirus) are kept.", MessageBoxImage.Question)) return;
 
-            // With no _r the window is treated as not running as admin.
-            bool admin = _r?.IsAdmin ?? false;
+            // With no _result the window is treated as not running as admin.
+            bool admin = _result?.IsAdmin ?? false;
             int done = 0, skipped = 0, failed = 0;
             foreach (var it in victims)
             {
@@ -151,7 +151,7 @@ namespace VELNENEX.WinWizard
 
         private async Task MeasureTempAsync()
         {
-            bool admin = _r?.IsAdmin ?? false;
+            bool admin = _result?.IsAdmin ?? false;
             TempText.Text = "Measuring…";
             CleanTempButton.IsEnabled = false;
 
@@ -213,13 +213,13 @@ namespace VELNENEX.WinWizard
                      "Only caches and leftovers are removed – no documents, passwords or browsing " +
                      "history. Files in use are skipped automatically.", MessageBoxImage.Question)) return;
 
-            bool admin = _r?.IsAdmin ?? false;
+            bool admin = _result?.IsAdmin ?? false;
             // _optBusy keeps UpdateCleanerButton from re-enabling the button if a checkbox is
             // clicked during cleaning.
             _optBusy = true;
             CleanTempButton.IsEnabled = false;
             CleanerBar.Value = 0;
-            CleanerBar.Foreground = Palette.Gold;
+            CleanerBar.Foreground = Palette.Accent;
             CleanerBar.Visibility = Visibility.Visible;
             TempText.Text = "Cleaning… 0%";
 
@@ -301,7 +301,7 @@ namespace VELNENEX.WinWizard
             // The bar and text are reset before the script starts. Until the script reports
             // progress, the text asks for administrator approval.
             bar.Value = 0;
-            bar.Foreground = Palette.Gold;
+            bar.Foreground = Palette.Accent;
             bar.Visibility = Visibility.Visible;
             // Tag is cleared here and set to "raw" each time the text is composed from L.T pieces
             // and script output.

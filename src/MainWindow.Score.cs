@@ -26,8 +26,8 @@ namespace VELNENEX.WinWizard
             ScoreTips.ItemsSource = score?.Tips;
 
             // The age counts from the BIOS date or the first install, whichever is older.
-            var os = _r?.Os;
-            var since = PcAge.Since(_r?.Hardware?.BiosDate, os?.OriginalInstallDate, DateTime.Now);
+            var os = _result?.Os;
+            var since = PcAge.Since(_result?.Hardware?.BiosDate, os?.OriginalInstallDate, DateTime.Now);
             PcAgeText.Text = since == null ? "Unknown" : "~" + PcAge.Format(since.Value, DateTime.Now);
             FormatDateText.Text = os?.OriginalInstallDate?.ToString("yyyy-MM-dd") ?? "Unknown";
             LastUpgradeText.Text = PcAge.WasUpgraded(os?.OriginalInstallDate, os?.InstallDate)
@@ -42,7 +42,7 @@ namespace VELNENEX.WinWizard
         private void UpdateScoreTile()
         {
             int load = MemoryService.Status().Load;
-            var score = _r?.Score;
+            var score = _result?.Score;
             TileScoreSub.Text = score == null ? $"RAM {load}% used" : $"Score {score.Score} · RAM {load}% used";
         }
 
@@ -65,7 +65,7 @@ namespace VELNENEX.WinWizard
         /// </summary>
         private async void CleanMemory_Click(object sender, RoutedEventArgs e)
         {
-            bool admin = _r?.IsAdmin ?? false;
+            bool admin = _result?.IsAdmin ?? false;
             CleanMemoryButton.IsEnabled = false;
             MemoryCleanText.Text = "Cleaning memory…";
             var progress = new Progress<int>(p => MemoryCleanText.Text = $"Cleaning memory… {p}%");

@@ -1,5 +1,5 @@
 /*
- * Turns the scan result held in _r into the main window's status panel, PC rows and ISO-link
+ * Turns the scan result held in _result into the main window's status panel, PC rows and ISO-link
  * labels, and handles the buttons that act on that result. RenderStatus works out an icon, a
  * headline, a verification line and one recommended action from the verdict, the CPU architecture
  * and the detected language. It stores that action, plus an optional PowerShell-script factory, in
@@ -32,7 +32,7 @@ namespace VELNENEX.WinWizard
 
         private void RenderStatus()
         {
-            var r = _r;
+            var r = _result;
             var v = r.Verdict;
 
             // An UpgradeRequired verdict is shown at once even while the release lookup is
@@ -310,7 +310,7 @@ namespace VELNENEX.WinWizard
 
         private void RenderPc()
         {
-            var r = _r;
+            var r = _result;
             var h = r.Hardware;
             var lang = r.Language;
 
@@ -362,7 +362,7 @@ namespace VELNENEX.WinWizard
 
         private void RenderIsoLinks()
         {
-            var r = _r;
+            var r = _result;
             // The button labels get an empty suffix while links are pending or unknown, so the
             // bare language name shows.
             EnglishIsoLink.Content = "English" + LinkSuffix(r.EnglishLink);
@@ -421,7 +421,7 @@ namespace VELNENEX.WinWizard
 
         private async Task DownloadIsoAsync(IsoChoice choice)
         {
-            var r = _r;
+            var r = _result;
             // Guards against clicks that arrive before any scan result exists.
             if (r == null) return;
             bool english = choice == IsoChoice.English;
@@ -536,14 +536,14 @@ namespace VELNENEX.WinWizard
         {
             // A result without a verdict counts as no finished scan, so there is nothing to
             // export.
-            if (_r == null || _r.Verdict == null) return;
+            if (_result == null || _result.Verdict == null) return;
 
             var dlg = new SaveFileDialog
             {
                 Title = "Export VELNENEX Cloud & IT Services diagnostic report",
                 Filter = "HTML report (*.html)|*.html|Text report (*.txt)|*.txt",
                 FileName = string.Format("VELNENEX-Report-{0}-{1:yyyyMMdd-HHmm}",
-                    _r.Os.ComputerName, _r.ScannedAt),
+                    _result.Os.ComputerName, _result.ScannedAt),
                 InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory),
             };
             if (dlg.ShowDialog(this) != true) return;
@@ -557,7 +557,7 @@ namespace VELNENEX.WinWizard
                 // The UTF-8 encoding writes a byte-order mark. Only the HTML report is then opened
                 // through the shell.
                 File.WriteAllText(dlg.FileName,
-                    html ? ReportBuilder.Html(_r) : ReportBuilder.Text(_r),
+                    html ? ReportBuilder.Html(_result) : ReportBuilder.Text(_result),
                     new UTF8Encoding(true));
                 FooterText.Text = "Report saved: " + dlg.FileName;
                 if (html) OpenUrl(dlg.FileName);
@@ -570,8 +570,8 @@ namespace VELNENEX.WinWizard
 
         private void Copy_Click(object sender, RoutedEventArgs e)
         {
-            if (_r == null || _r.Verdict == null) return;
-            var text = ReportBuilder.Text(_r);
+            if (_result == null || _result.Verdict == null) return;
+            var text = ReportBuilder.Text(_result);
             // Clipboard is shared with every other process and may be held for a
             // moment, so retry a few times before giving up.
             for (int i = 0; i < 5; i++)
@@ -585,7 +585,7 @@ namespace VELNENEX.WinWizard
         private void RestartAsAdmin_Click(object sender, RoutedEventArgs e)
         {
             // Already elevated: nothing to do.
-            if (_r != null && _r.IsAdmin) return;
+            if (_result != null && _result.IsAdmin) return;
             try
             {
                 // Relaunches this executable with the current page as an argument. The runas verb
@@ -606,7 +606,7 @@ namespace VELNENEX.WinWizard
 
         private async void PortableFix_Click(object sender, RoutedEventArgs e)
         {
-            var r = _r;
+            var r = _result;
             // The fix is offered only when the Advisor allows it for this hardware and a scan
             // result exists.
             if (r == null || !Advisor.CanOfferPortableFix(r.Hardware)) return;

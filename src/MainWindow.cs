@@ -2,7 +2,7 @@
  * Sets up the main window and runs the system scan. The constructor wires navigation, language,
  * tiles, window size, title, shortcuts, uptime and downloads, and the Loaded handler shows the
  * start page and then awaits RunScanAsync. The scan reads local data on a worker thread, stores it
- * in _r and renders it. It then folds six background lookups into that same ScanResult as each one
+ * in _result and renders it. It then folds six background lookups into that same ScanResult as each one
  * finishes, re-running Reevaluate so the verdict and recommendations keep up. A scan id stops an
  * older scan from writing over a newer one. A native message hook and DWM attributes keep the
  * maximized window inside the work area and match the frame to the theme, and snapshot mode saves
@@ -110,16 +110,16 @@ namespace VELNENEX.WinWizard
         /// <summary>Re-render everything painted from theme colors (statuses, support banner, score) after a theme switch.</summary>
         private void RefreshThemeColors()
         {
-            // Scan-dependent parts only redraw once a local scan has filled _r; before that, only
+            // Scan-dependent parts only redraw once a local scan has filled _result; before that, only
             // the scan-independent parts below refresh.
-            if (_r != null)
+            if (_result != null)
             {
                 RenderLocal();
                 RenderIdentity();
                 // Reevaluate runs here only if it has already produced a verdict once, so a theme
                 // switch never creates the first verdict early.
-                if (_r.Verdict != null) Reevaluate();
-                RenderScore(_r.Score);
+                if (_result.Verdict != null) Reevaluate();
+                RenderScore(_result.Score);
                 RenderHealth();
                 RenderStability();
             }
@@ -314,7 +314,7 @@ namespace VELNENEX.WinWizard
             }
             catch (Exception ex)
             {
-                // On failure _r keeps the previous result and none of the background lookups
+                // On failure _result keeps the previous result and none of the background lookups
                 // start.
                 SetStatus("SCAN FAILED", "Local scan failed: " + ex.Message, Palette.Bad, "\uE783");
                 RefreshButton.IsEnabled = true;
@@ -323,7 +323,7 @@ namespace VELNENEX.WinWizard
             }
             if (id != _scanId) return;   // a newer scan has taken over
 
-            _r = local;
+            _result = local;
             // These flags mark the parts still loading; each one is cleared when its task's result
             // is stored.
             _releasePending = _linksPending = _updatesPending = true;
@@ -497,7 +497,7 @@ namespace VELNENEX.WinWizard
         #region Verdict, status and identity rendering
         private void Reevaluate()
         {
-            var r = _r;
+            var r = _result;
             // A fresh verdict is built on every call, so the appended recommendations never pile
             // up across calls.
             r.Verdict = Advisor.Evaluate(r.Os, r.Release, r.Updates, DateTime.Today);
@@ -532,7 +532,7 @@ namespace VELNENEX.WinWizard
 
         private void RenderLocal()
         {
-            var r = _r;
+            var r = _result;
             HeaderComputer.Text = r.Os.ComputerName;
             AdminText.Text = r.IsAdmin ? "Admin" : "Run as admin";
             AdminIcon.Foreground = r.IsAdmin ? Palette.Ok : Palette.Warn;

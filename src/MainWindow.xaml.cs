@@ -73,7 +73,7 @@ namespace VELNENEX.WinWizard
         private bool _downloadsReady;
         private VendorInfo _vendor;
 
-        private ScanResult _r;
+        private ScanResult _result;
         private int _scanId;
         private bool _releasePending;
         private bool _linksPending;
@@ -150,12 +150,12 @@ namespace VELNENEX.WinWizard
             VersionText.Content = "v" + ReportBuilder.Version + " · About";
             // Scan-based sections are redrawn only once a scan result exists, and Reevaluate only
             // when that result has a verdict.
-            if (_r != null)
+            if (_result != null)
             {
                 RenderLocal();
                 RenderIdentity();
-                if (_r.Verdict != null) Reevaluate();
-                RenderScore(_r.Score);
+                if (_result.Verdict != null) Reevaluate();
+                RenderScore(_result.Score);
                 RenderHealth();
                 RenderStability();
             }

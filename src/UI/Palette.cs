@@ -19,7 +19,7 @@ public static class Palette
     public static Brush Warn => FromTheme("Warn", "#F1C266");
     public static Brush Bad => FromTheme("Bad", "#FF7B7B");
     public static Brush Info => FromTheme("Info", "#86ACFF");
-    public static Brush Gold => FromTheme("Gold", "#3DBDEE");
+    public static Brush Accent => FromTheme("Accent", "#3DBDEE");
     public static Brush Gray => FromTheme("TextDim", "#7C879F");
 
     /// <summary>Resolved live from whichever theme ResourceDictionary is active, so every
