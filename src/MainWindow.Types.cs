@@ -4,16 +4,9 @@
  * when it is built, and pairs them with an optional action. IdentityItem turns empty values into a
  * dash. The private structs match native layouts for window size limits and monitor areas.
  */
-using System;
 using System.Collections.Generic;
-using System.Threading;
-using System.Timers;
 using System.Windows;
 using VELNENEX.WinWizard.Models;
-using VELNENEX.WinWizard.Services;
-using VELNENEX.WinWizard.UI;
-using MessageBox = System.Windows.MessageBox;
-using Timer = System.Timers.Timer;
 
 namespace VELNENEX.WinWizard
 {

@@ -16,7 +16,6 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
@@ -26,7 +25,6 @@ using System.Windows.Threading;
 using VELNENEX.WinWizard.Models;
 using VELNENEX.WinWizard.Services;
 using VELNENEX.WinWizard.UI;
-using MessageBox = System.Windows.MessageBox;
 using L = VELNENEX.WinWizard.UI.L;
 
 namespace VELNENEX.WinWizard

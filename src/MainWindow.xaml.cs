@@ -15,7 +15,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using VELNENEX.WinWizard.Models;
 using VELNENEX.WinWizard.Services;

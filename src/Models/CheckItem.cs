@@ -2,8 +2,6 @@
  * CheckItem is an immutable row of name, value, state and optional note, and StateText turns its
  * CheckState into the upper-case label the row shows.
  */
-using VELNENEX.WinWizard.Services;
-
 namespace VELNENEX.WinWizard.Models
 {
     public sealed class CheckItem

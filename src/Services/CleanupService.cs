@@ -13,7 +13,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using VELNENEX.WinWizard.Models;
 
 namespace VELNENEX.WinWizard.Services
 {

@@ -6,7 +6,6 @@
  * Every call to Apps creates fresh AppDownload objects.
  */
 using System.Collections.Generic;
-using VELNENEX.WinWizard.Models;
 namespace VELNENEX.WinWizard.Services
 {
 

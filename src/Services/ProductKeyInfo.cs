@@ -2,8 +2,6 @@
  * Plain holder for product key results; nothing here reads firmware or the registry, and unset
  * properties stay null.
  */
-using Microsoft.Win32;
-
 namespace VELNENEX.WinWizard.Services
 {
     /// <summary>

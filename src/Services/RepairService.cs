@@ -9,7 +9,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Management;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 

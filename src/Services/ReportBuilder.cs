@@ -13,7 +13,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Reflection;
 
 using VELNENEX.WinWizard.Models;
 

@@ -2,8 +2,6 @@
  * Plain data holders for the PC maker's support details: VendorInfo groups brand, family, serial
  * and support page with up to two VendorApp entries.
  */
-using Microsoft.Win32;
-
 namespace VELNENEX.WinWizard.Services
 {
     public sealed class VendorApp

@@ -2,9 +2,6 @@
  * Immutable pair of a number and its text, both set once in the constructor and read-only
  * afterwards, for one row of a list.
  */
-using System.Windows;
-using System.Windows.Controls;
-
 namespace VELNENEX.WinWizard.UI;
 
 /// <summary>

@@ -5,7 +5,6 @@
  * again restores the border.
  */
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using VELNENEX.WinWizard.Services;
 
